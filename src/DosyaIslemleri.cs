@@ -41,11 +41,11 @@ namespace Dravidor.Otomasyon.Data
                 }
                 sr.Close();
                 fs.Close();
-                // When the file has at least four lines, the fourth entry is replaced by the
-                // result of DosyaOkuveCoz. The value read from the file for that line is not kept.
+                // When the file has at least four lines, the fourth entry (the encrypted password)
+                // is replaced by its decrypted text from DosyaOkuveCoz.
                 if (list.Count >= 4)
                 {
-                    list[3] = DosyaOkuveCoz();
+                    list[3] = DosyaOkuveCoz(list[3].ToString());
                 }
 
                 return list;
@@ -66,9 +66,9 @@ namespace Dravidor.Otomasyon.Data
             try
             {
 
-                // FileMode.Open does not truncate the file. When the new content is shorter than
-                // the old, the tail of the old content remains after the written lines.
-                fs = new FileStream(DosyaAdresi, FileMode.Open);
+                // FileMode.Truncate empties the existing file first; a missing file throws and is
+                // logged.
+                fs = new FileStream(DosyaAdresi, FileMode.Truncate);
                 sw = new StreamWriter(fs);
 
                 for (int i = 0; i < list.Count; i++)
@@ -126,7 +126,7 @@ namespace Dravidor.Otomasyon.Data
             try
             {
 
-                fs = new FileStream(DosyaAdi, FileMode.Open);
+                fs = new FileStream(DosyaAdi, FileMode.Truncate);
                 sw = new StreamWriter(fs);
 
                 for (int i = 0; i < list.Count; i++)
@@ -209,13 +209,12 @@ namespace Dravidor.Otomasyon.Data
         /// DES key. The cipher runs in ECB mode with PKCS7 padding, and the decrypted bytes are
         /// read as UTF-8.
         /// </summary>
-        private string DosyaOkuveCoz()
+        private string DosyaOkuveCoz(string message)
         {
-            string message = "t3EH2nCdRmY=";
             bool useHashing = true;
             byte[] keyArray;
 
-            // The input is the fixed Base64 string above, not file content. A malformed string
+            // The input is the Base64 line passed in by ReadFile. A malformed string
             // would throw FormatException, and a wrong key or corrupt padding would throw
             // CryptographicException, both uncaught here and raised to ReadFile's catch.
             byte[] toEncryptArray = Convert.FromBase64String(message);

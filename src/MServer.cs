@@ -101,10 +101,10 @@ namespace Dravidor.Otomasyon.Data
         /// </summary>
         public string ConnString(Guid DagiticiID)
         {
-            // The third argument true selects the text-or-procedure overload, and that overload
-            // runs the name as CommandText.
+            // The third argument false makes the text-or-procedure overload call the name as a
+            // stored procedure with @d_ID.
             SqlParameter[] param = new SqlParameter[1] { CreateParameter("@d_ID", SqlDbType.UniqueIdentifier, DagiticiID) };
-            DataTable dt = GetDataTable("Sp_DagiticiVSDatasource_Get", param, true);
+            DataTable dt = GetDataTable("Sp_DagiticiVSDatasource_Get", param, false);
 
             return "Data Source=" + dt.Rows[0]["Datasource"].ToString() + ";Initial Catalog=" + dt.Rows[0]["InitialCatalog"].ToString() + ";User ID=" + dt.Rows[0]["UserID"].ToString() + ";Password=" + dt.Rows[0]["Password"].ToString() + "";
         }

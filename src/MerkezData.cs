@@ -266,7 +266,7 @@ namespace Dravidor.Otomasyon.Data
 
         /// <summary>
         /// Runs a parameterised text query only when BaglantıDurumu reports 1 (just opened) or 4
-        /// (already open). Any other state yields an empty table.
+        /// (already open). Any other state yields an empty table. The connection is closed afterwards.
         /// </summary>
         public DataTable SQLCalistirDT(string SelectText, SqlParameter[] parameters)
         {
@@ -292,6 +292,10 @@ namespace Dravidor.Otomasyon.Data
                 hata += "Hata :" + ex.Message + "\r\n";
                 hata += "___________________________________" + "\r\n";
                 File.AppendAllText("Hatalar.log", hata);
+            }
+            finally
+            {
+                myConnection.Close();
             }
             return Dt;
         }

@@ -142,7 +142,8 @@ class Session
         var database = Str(m, 68);
         if ((m[25] & 0x80) != 0) // Windows authentication: answer the NTLM NEGOTIATE, take the AUTHENTICATE
         {
-            var challenge = Challenge();
+            int ntlm = m.AsSpan().IndexOf("NTLMSSP\0"u8);
+            var challenge = Challenge(((BitConverter.ToUInt32(m, ntlm + 12) | 0x00810001u) & ~0x3002u));
             w.Write((byte)0xED); w.Write((ushort)challenge.Length); w.Write(challenge);
             w.Send(ns);
             Read(out _);
@@ -156,7 +157,8 @@ class Session
         w.Done(0, 0, 0);
     }
 
-    static byte[] Challenge()
+    // The client's NEGOTIATE flags, answered with Unicode, target info and a domain target
+    static byte[] Challenge(uint flags)
     {
         var domain = Encoding.Unicode.GetBytes("WORKGROUP");
         var host = Encoding.Unicode.GetBytes(Environment.MachineName.ToUpperInvariant());
@@ -165,7 +167,7 @@ class Session
         var n = new BinaryWriter(ms);
         n.Write(Encoding.ASCII.GetBytes("NTLMSSP\0")); n.Write(2);
         n.Write((short)domain.Length); n.Write((short)domain.Length); n.Write(56);
-        n.Write(0xE2898215u); n.Write(RandomNumberGenerator.GetBytes(8)); n.Write(0L);
+        n.Write(flags); n.Write(RandomNumberGenerator.GetBytes(8)); n.Write(0L);
         n.Write((short)info.Length); n.Write((short)info.Length); n.Write(56 + domain.Length);
         n.Write(new byte[] { 10, 0, 0x63, 0x45, 0, 0, 0, 15 });
         n.Write(domain); n.Write(info);

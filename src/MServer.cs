@@ -73,11 +73,10 @@ namespace Dravidor.Otomasyon.Data
         {
             try
             {
+                // generate_204 answers 204 with an empty body, so an answer at all means connected.
                 using (WebClient client = new WebClient())
-                {
-                    if (client.DownloadString("http://google.com/generate_204").Contains("response 204 etc"))
-                        return true;
-                }
+                using (client.OpenRead("http://google.com/generate_204"))
+                    return true;
             }
             catch
             {

@@ -283,13 +283,23 @@ class Session
             w.Done(0, 0, 0);
             return;
         }
+        long before = Changes();
         cmd.CommandText = sql;
         cmd.Parameters.AddRange(ps);
-        using var r = cmd.ExecuteReader();
-        do
-            if (r.FieldCount > 0) Result(r, w);
-        while (r.NextResult());
-        w.Done(r.RecordsAffected >= 0 ? 0x10 : 0, 0xC3, Math.Max(r.RecordsAffected, 0));
+        using (var r = cmd.ExecuteReader())
+            do
+                if (r.FieldCount > 0) Result(r, w);
+            while (r.NextResult());
+        // A row count for INSERT, UPDATE and DELETE only, as SQL Server gives (none for DDL)
+        bool dml = Regex.IsMatch(sql, @"\b(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
+        w.Done(dml ? 0x10 : 0, 0xC3, dml ? Changes() - before : 0);
+    }
+
+    long Changes()
+    {
+        using var cmd = Db.CreateCommand();
+        cmd.CommandText = "SELECT total_changes()";
+        return (long)cmd.ExecuteScalar();
     }
 
     // One result set: the column type comes from the declared type, else from the values.

@@ -51,14 +51,14 @@ class Tds : BinaryWriter
     public void Send(Stream ns)
     {
         var data = ((MemoryStream)BaseStream).ToArray();
-        for (int at = 0, id = 1; at < data.Length || at == 0; id++)
+        int at = 0, id = 1;
+        do
         {
             int n = Math.Min(4088, data.Length - at);
-            var header = new byte[] { 4, (byte)(at + n == data.Length ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, (byte)id, 0 };
-            ns.Write(header); ns.Write(data, at, n);
+            ns.Write([4, (byte)(at + n == data.Length ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, (byte)id++, 0]);
+            ns.Write(data, at, n);
             at += n;
-            if (n == 0) break;
-        }
+        } while (at < data.Length);
         ((MemoryStream)BaseStream).SetLength(0);
     }
 }

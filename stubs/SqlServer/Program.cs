@@ -177,7 +177,8 @@ class Session
     }
 
     static byte[] Der(byte tag, byte[] v) =>
-        [tag, .. v.Length < 128 ? new[] { (byte)v.Length } : new byte[] { 0x82, (byte)(v.Length >> 8), (byte)v.Length }, .. v];
+        [tag, .. v.Length < 128 ? new[] { (byte)v.Length } : v.Length < 256 ? new byte[] { 0x81, (byte)v.Length }
+            : new byte[] { 0x82, (byte)(v.Length >> 8), (byte)v.Length }, .. v];
 
     void Rpc(byte[] m, Tds w)
     {

@@ -4,7 +4,7 @@
 # (bash run.sh example), and stops the stand-ins again.
 set -euo pipefail
 cd "$(dirname "$0")"
-mkdir -p /C:/ACI8000
+mkdir -p tests/bin/Debug/net48/C:/ACI8000 example/bin/Debug/net48/C:/ACI8000
 dotnet build Dravidor.Otomasyon.Data.sln -nologo -v q
 gcc -shared -fPIC -o stubs/wininet/libwininet.so stubs/wininet/wininet.c
 export LD_LIBRARY_PATH="$PWD/stubs/wininet${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"

@@ -34,7 +34,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > Constructor > System Exception Error !" + DateTime.Now + "=>" +
                     " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
                 // conn stays null when the SqlConnection constructor itself threw, so it is only
                 // closed when it exists. A null conn makes the later OpenConnection and
                 // CloseConnection calls throw inside their own try blocks, and those errors are
@@ -75,7 +75,7 @@ namespace Dravidor.Otomasyon.Data
             catch (System.Exception ex)
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > SqlConnStringOlustur() >" + DateTime.Now + "=>" + " X > " + ex.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
                 return "";
             }
         }
@@ -116,7 +116,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > ExecuteNonQuery > System Exception Error !" + DateTime.Now + "=>" +
                     " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
                 return 0;
             }
             finally
@@ -159,7 +159,7 @@ namespace Dravidor.Otomasyon.Data
                 // Unlike the overload without parameters, this message also records the SQL text.
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > ExecuteNonQuery > System Exception Error !" + DateTime.Now + "=>" +
                      " SQL => " + sqlTxt + "=>" + " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
                 return 0;
             }
             finally
@@ -187,7 +187,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > GetDataTable > System Exception Error !" + DateTime.Now + "=>" +
                      " SQL => " + sqlTxt + "=>" + " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
             }
 
             return dt;
@@ -255,7 +255,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > OpenConnection > System Exception Error !" + DateTime.Now + "=>" +
                      " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
             }
         }
 
@@ -276,7 +276,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > CloseConnection > System Exception Error !" + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
             }
         }
 
@@ -305,7 +305,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > StoredProcedureCalistir > System Exception Error !" + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
 
                 this.CloseConnection();
                 return 0;
@@ -332,7 +332,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > StoredProcedureCalistir > System Exception Error !" + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
 
                 this.CloseConnection();
                 return 0;
@@ -368,7 +368,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > StoredProcedureCalistirDT > System Exception Error !" + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
 
                 return dt;
             }
@@ -396,7 +396,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > SQLCalistirDT > System Exception Error !" + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
 
                 return dt;
             }
@@ -427,7 +427,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > SQLCalistirDT > System Exception Error !" + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
 
                 return dt;
             }
@@ -452,7 +452,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > SQLCalistir > System Exception Error !" + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
                 this.CloseConnection();
                 return -1;
 
@@ -481,7 +481,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > SQLCalistir > System Exception Error !" + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
 
                 this.CloseConnection();
                 return -1;
@@ -519,7 +519,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "SQL BAĞLANTISI HATASI! DB Para > DBSelect > System Exception Error !" + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
                 return null;
 
             }

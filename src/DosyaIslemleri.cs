@@ -54,7 +54,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "DOSYA ACMA HATASI! DosyaIslemleri.DosyaOku > Sistem Exception " + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
 
                 return null;
             }
@@ -85,7 +85,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "DOSYA YAZMA HATASI! DosyaIslemleri.DosyayaYaz > Sistem Exception " + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
             }
         }
 
@@ -114,7 +114,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "DOSYA ACMA HATASI! DosyaIslemleri.DosyaOku > Sistem Exception " + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
 
                 return null;
             }
@@ -141,7 +141,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "DOSYA YAZMA HATASI! DosyaIslemleri.DosyayaYaz > Sistem Exception " + DateTime.Now + "=>" +
                      " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
             }
         }
 
@@ -166,7 +166,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "DOSYA ACMA HATASI! DosyaIslemleri.DosyaOku2 > Sistem Exception " + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
 
                 return "";
             }
@@ -187,7 +187,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "DOSYA SILME HATASI! DosyaIslemleri.DosyaSil > Sistem Exception " + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
             }
         }
         public void DosyaSil()
@@ -201,7 +201,7 @@ namespace Dravidor.Otomasyon.Data
             {
                 string strError = "DOSYA SILME HATASI! DosyaIslemleri.DosyaSil > Sistem Exception " + DateTime.Now + "=>" +
                       " X > " + e.Message + "=>" + " -----------------------" + Environment.NewLine;
-                System.IO.File.AppendAllText(@"//C://ACI8000//ERR.txt", strError);
+                System.IO.File.AppendAllText(@"C://ACI8000//ERR.txt", strError);
             }
         }
         /// <summary>

@@ -142,7 +142,6 @@ namespace Dravidor.Otomasyon.Data
                         comd.Parameters.Add(item);
                     }
                 }
-                comd.ExecuteNonQuery();
                 da.SelectCommand = comd;
                 da.Fill(dt);
                 return dt;
@@ -236,6 +235,7 @@ namespace Dravidor.Otomasyon.Data
                 hata += "Hata :" + ex.Message + "\r\n";
                 hata += "___________________________________" + "\r\n";
                 File.AppendAllText("Hatalar.log", hata);
+                myConnection.Close();
                 return null;
             }
         }

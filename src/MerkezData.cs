@@ -147,7 +147,6 @@ namespace Dravidor.Otomasyon.Data
                         comd.Parameters.Add(item);
                     }
                 }
-                comd.ExecuteNonQuery();
                 da.SelectCommand = comd;
                 da.Fill(dt);
                 return dt;
@@ -194,6 +193,7 @@ namespace Dravidor.Otomasyon.Data
                 hata += "Hata :" + ex.Message + "\r\n";
                 hata += "___________________________________" + "\r\n";
                 File.AppendAllText("Hatalar.log", hata);
+                myConnection.Close();
             }
             return dtGetTable;
         }
@@ -330,6 +330,7 @@ namespace Dravidor.Otomasyon.Data
                 hata += "Hata :" + ex.Message + "\r\n";
                 hata += "___________________________________" + "\r\n";
                 File.AppendAllText("Hatalar.log", hata);
+                myConnection.Close();
                 return null;
             }
         }

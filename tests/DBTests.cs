@@ -92,6 +92,7 @@ public class DBTests
     {
         var klasor = Environment.CurrentDirectory;
         Environment.CurrentDirectory = Path.GetTempPath();
+        Directory.CreateDirectory("C://ACI8000");
         try
         {
             int once = Log.Kayit();

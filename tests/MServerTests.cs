@@ -41,6 +41,10 @@ public class MServerTests
         dt = server.GetDataTable("SELECT UserID FROM DagiticiVSDatasource WHERE d_ID = @d_ID",
             new[] { server.CreateParameter("@d_ID", SqlDbType.UniqueIdentifier, id) }, true);
         Assert.Equal("bayi", dt.Rows[0][0]);
-        Assert.Contains(server.getDataSet("SELECT d_ID FROM DagiticiVSDatasource").Tables[0].Rows.Cast<DataRow>(), satir => id.Equals(satir[0]));
+        var yeni = Guid.NewGuid();
+        new MerkezData(Merkez).MyReader("CREATE PROCEDURE BayiEkle" + yeni.ToString("N") +
+            " @d_ID uniqueidentifier AS INSERT INTO DagiticiVSDatasource VALUES (@d_ID, '.', 'BAYI_YENI', 'bayi', 'bayi.sifre')");
+        Assert.Empty(server.GetDataTable("BayiEkle" + yeni.ToString("N"), new[] { server.CreateParameter("@d_ID", SqlDbType.UniqueIdentifier, yeni) }).Rows);
+        Assert.Contains(server.getDataSet("SELECT d_ID FROM DagiticiVSDatasource").Tables[0].Rows.Cast<DataRow>(), satir => yeni.Equals(satir[0]));
     }
 }

@@ -51,6 +51,9 @@ public class MerkezDataTests
         var dt = merkez.GetDataTable("Bul" + tablo, new[] { merkez.CreateParameter("@Kod", SqlDbType.Int, 1) });
         Assert.Equal("Ankara", dt.Rows[0]["Ad"]);
         Assert.Equal(2, merkez.GetDataTableByStoredProcedure("Hepsi" + tablo).Rows.Count);
+        merkez.MyReader("CREATE PROCEDURE Ekle" + tablo + " @Kod int AS INSERT INTO " + tablo + " VALUES (@Kod, 'Bursa')");
+        Assert.Empty(merkez.GetDataTable("Ekle" + tablo, new[] { merkez.CreateParameter("@Kod", SqlDbType.Int, 3) }).Rows);
+        Assert.Equal(3, merkez.MyScalar("SELECT COUNT(*) FROM " + tablo));
     }
 
     [Fact]
@@ -67,6 +70,10 @@ public class MerkezDataTests
         Assert.Equal(0, merkez.MyReader("SELEC hatali").Rows.Count);
         Assert.Null(merkez.MyScalar("SELEC hatali"));
         Assert.Null(merkez.GetDataTable("Yok" + tablo, new SqlParameter[0]));
-        Assert.Equal(once + 3, Log.Kayit("Hatalar.log", "IslemAdi :"));
+        Assert.Null(merkez.getDataSet("SELEC hatali"));
+        Assert.Equal(2, merkez.GetDataTable("SELECT * FROM " + tablo).Rows.Count);
+        Assert.Empty(merkez.GetDataTable("SELEC hatali").Rows);
+        Assert.Equal(2, merkez.GetDataTable("SELECT * FROM " + tablo).Rows.Count);
+        Assert.Equal(once + 5, Log.Kayit("Hatalar.log", "IslemAdi :"));
     }
 }

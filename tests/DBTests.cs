@@ -92,7 +92,7 @@ public class DBTests
     {
         var klasor = Environment.CurrentDirectory;
         Environment.CurrentDirectory = Path.GetTempPath();
-        Directory.CreateDirectory("C://ACI8000");
+        Directory.CreateDirectory(Path.GetDirectoryName(Log.Err));
         try
         {
             int once = Log.Kayit();

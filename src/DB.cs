@@ -178,9 +178,9 @@ namespace Dravidor.Otomasyon.Data
             DataTable dt = new DataTable();
             try
             {
-                SqlDataAdapter db = new SqlDataAdapter(new SqlCommand(sqlTxt, conn));
-                db.Fill(dt);
-                db.Dispose();
+                SqlDataAdapter da = new SqlDataAdapter(new SqlCommand(sqlTxt, conn));
+                da.Fill(dt);
+                da.Dispose();
 
             }
             catch (System.Exception e)
@@ -288,15 +288,15 @@ namespace Dravidor.Otomasyon.Data
         {
             try
             {
-                SqlCommand slk = new SqlCommand(SPAdi, conn);
-                slk.CommandType = CommandType.StoredProcedure;
+                SqlCommand command = new SqlCommand(SPAdi, conn);
+                command.CommandType = CommandType.StoredProcedure;
 
                 foreach (var paramater in paramaters)
                 {
-                    slk.Parameters.Add(paramater);
+                    command.Parameters.Add(paramater);
                 }
                 this.OpenConnection();
-                int adet = slk.ExecuteNonQuery();
+                int adet = command.ExecuteNonQuery();
                 this.CloseConnection();
                 return adet;
 
@@ -317,12 +317,12 @@ namespace Dravidor.Otomasyon.Data
         {
             try
             {
-                SqlCommand slk = new SqlCommand(SPAdi, conn);
-                slk.CommandType = CommandType.StoredProcedure;
+                SqlCommand command = new SqlCommand(SPAdi, conn);
+                command.CommandType = CommandType.StoredProcedure;
 
                 this.OpenConnection();
                
-                int adet = slk.ExecuteNonQuery();
+                int adet = command.ExecuteNonQuery();
                 this.CloseConnection();
                 return adet;
 

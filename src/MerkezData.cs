@@ -274,8 +274,8 @@ namespace Dravidor.Otomasyon.Data
             DataTable Dt = new DataTable();
             try
             {
-                int Katman = BaglantıDurumu();
-                if (Katman == 1 || Katman == 4)
+                int Durum = BaglantıDurumu();
+                if (Durum == 1 || Durum == 4)
                 {
                     SqlCommand SqlCmd = new SqlCommand(SelectText, myConnection);
                     SqlCmd.CommandType = CommandType.Text;

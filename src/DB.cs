@@ -22,12 +22,9 @@ namespace Dravidor.Otomasyon.Data
         {
             try
             {
-                // The connection string is built before the connection is created. If building it
-                // fails, it comes back as "" and the SqlConnection constructor or Open then
-                // throws, which lands in the catch below.
-                string ConnString = this.SqlConnStringOlustur();
-
-                conn = new SqlConnection(ConnString);
+                // If building the connection string fails, it comes back as "" and the
+                // SqlConnection constructor or Open then throws, which lands in the catch below.
+                conn = new SqlConnection(this.SqlConnStringOlustur());
                 conn.Open();
             }
             catch (System.Exception e)

@@ -213,7 +213,6 @@ namespace Dravidor.Otomasyon.Data
         public int ExecuteNonQuery(string sqlTxt, SqlParameter[] parameterList, bool IsCommandTypeText)
         {
             SqlCommand myCommand;
-            int result;
             try
             {
                 myCommand = new SqlCommand(sqlTxt, myConnection);
@@ -232,8 +231,7 @@ namespace Dravidor.Otomasyon.Data
                 if (myCommand.Connection.State == ConnectionState.Closed)
                 {
                     myCommand.Connection.Open();
-                    result = myCommand.ExecuteNonQuery();
-                    return result;
+                    return myCommand.ExecuteNonQuery();
                 }
                 return 0;
             }
@@ -244,8 +242,7 @@ namespace Dravidor.Otomasyon.Data
                 hata += "___________________________________" + "\r\n";
                 File.AppendAllText("Hatalar.log", hata);
 
-                result = -1;
-                return result;
+                return -1;
             }
             finally
             {
